@@ -33,7 +33,7 @@ public static class InvoiceApplication
             (19.95m, 3, 0.10m, 0.13m, 60.86m),
             (10m, 1, 0m, 0m, 10m),
             (0m, 1, 0m, 0.13m, 0m),
-            (0.2345m, 1, 0m, 0m, 2.35m),
+            (2.345m, 1, 0m, 0m, 2.35m),
             (100m, 2, 1m, 0.13m, 0m),
         };
 

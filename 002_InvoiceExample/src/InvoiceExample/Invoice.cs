@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace InvoiceExample;
 
@@ -11,9 +12,13 @@ namespace InvoiceExample;
 /// </summary>
 public readonly record struct Invoice
 {
+    [JsonPropertyName("subtotal")]
     public decimal Subtotal { get; init; }
+    [JsonPropertyName("discount")]
     public decimal Discount { get; init; }
+    [JsonPropertyName("tax")]
     public decimal Tax { get; init; }
+    [JsonPropertyName("total")]
     public decimal Total { get; init; }
 
     /// <summary>

@@ -3,7 +3,7 @@ using InvoiceExample;
 namespace InvoiceApplicationExample;
 
 /// <summary>
-/// Consumer assembly for the .NET 8 roundtrip library.
+/// Consumer assembly for the .NET 8 invoice library.
 /// </summary>
 public static class InvoiceApplication
 {
